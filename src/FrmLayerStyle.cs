@@ -33,7 +33,6 @@ namespace LayerStyle
     private PictureBox PicSrc;
     private unsafe byte* Clone = null;
     private unsafe byte* ImageData = null;
-    private IContainer components = null;
     private Panel panel1;
     private CheckBox Chk_TY;
     private CheckBox Chk_WFG;
