@@ -20,6 +20,9 @@ namespace LayerStyle
 
         private void UpdateImage()
         {
+            // libgdiplus draws the picture from a cached copy and writes that copy back over the pixels at
+            // the next LockBits or Save; dropping it makes what is written into ImageData shown and kept.
+            this.PicSrc.Image.SelectActiveFrame(System.Drawing.Imaging.FrameDimension.Page, 0);
             if (ChkPreview.Checked && !Busy)
             {
                 unsafe

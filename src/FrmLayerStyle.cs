@@ -253,7 +253,7 @@ namespace LayerStyle
       // Busy starts as true so that control events raised while the form is being built and loaded
       // do not trigger rendering. It is cleared only at the end of the Load handler.
       this.Busy = true;
-      this.Size = new System.Drawing.Size(530, 440);
+      this.Size = new System.Drawing.Size((int)(530 * this.CurrentAutoScaleDimensions.Width / 6F), (int)(440 * this.CurrentAutoScaleDimensions.Height / 12F));
     }
     /// <summary>
     /// This parameterless form only builds the controls. It allocates no Clone and sets no PicSrc
@@ -267,7 +267,10 @@ namespace LayerStyle
     {
       // Cancel writes the snapshot back over the live buffer and refreshes, so the picture box
       // shows the untouched image again. This handler does not free Clone. Freeing happens only in
-      // FormClosing, which must therefore run after this.
+      // FormClosing, which under Mono runs first (the button's DialogResult closes the form before
+      // Click is raised): it has then restored the pixels and freed Clone, and nothing is left to do.
+      if ((IntPtr)this.Clone == IntPtr.Zero) return;
+      this.PicSrc.Image.SelectActiveFrame(System.Drawing.Imaging.FrameDimension.Page, 0);
       LayerStyle.FrmLayerStyle.CopyMemory((void*)this.ImageData, (void*)this.Clone, this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4);
       this.PicSrc.Refresh();
     }
@@ -313,6 +316,7 @@ namespace LayerStyle
         // Any close that is not OK also restores the original pixels. This includes the title bar
         // close button, Escape and Cancel. The copy has to come before FreeHGlobal below, because
         // after that Clone is no longer valid memory.
+        this.PicSrc.Image.SelectActiveFrame(System.Drawing.Imaging.FrameDimension.Page, 0);
         LayerStyle.FrmLayerStyle.CopyMemory((void*)this.ImageData, (void*)this.Clone, this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4);
         this.PicSrc.Refresh();
       }
@@ -322,6 +326,7 @@ namespace LayerStyle
       if ((IntPtr)this.Clone != (IntPtr)0)
       {
         Marshal.FreeHGlobal((IntPtr)((void*)this.Clone));
+        this.Clone = null;
       }
     }
     /// <summary>

@@ -10,12 +10,30 @@ static class Pictures
     /// <summary>BGRA of the 3 x 1 picture that Argb() writes: opaque, half transparent, transparent.</summary>
     public static readonly byte[] ArgbPixels = { 30, 20, 10, 255, 60, 50, 40, 128, 0, 0, 0, 0 };
 
-    public static string Argb()
+    /// <summary>A 48 x 40 transparent picture holding an opaque 24 x 20 rectangle from (12, 10), BGR 60, 160, 220.</summary>
+    public const int Width = 48, Height = 40;
+    public static readonly byte[] Layer = Rectangle();
+
+    static byte[] Rectangle()
+    {
+        var pixels = new byte[Width * Height * 4];
+        for (int y = 10; y < 30; y++)
+            for (int x = 12; x < 36; x++) Array.Copy(new byte[] { 60, 160, 220, 255 }, 0, pixels, At(x, y), 4);
+        return pixels;
+    }
+
+    public static int At(int x, int y) => (y * Width + x) * 4;
+
+    public static byte[] PixelAt(byte[] pixels, int x, int y) => new[] { pixels[At(x, y)], pixels[At(x, y) + 1], pixels[At(x, y) + 2], pixels[At(x, y) + 3] };
+
+    public static string Save(byte[] pixels, int width = Width, int height = Height)
     {
         string path = Ui.TempFile(".png");
-        using (var bitmap = FromPixels(3, 1, ArgbPixels)) bitmap.Save(path, ImageFormat.Png);
+        using (var bitmap = FromPixels(width, height, pixels)) bitmap.Save(path, ImageFormat.Png);
         return path;
     }
+
+    public static string Argb() => Save(ArgbPixels, 3, 1);
 
     public static Bitmap FromPixels(int width, int height, byte[] bgra)
     {
