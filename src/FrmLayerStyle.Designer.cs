@@ -498,6 +498,7 @@ namespace LayerStyle
                     this.PicPattern_TA.Image = NewPattern;
                     pattern.Dispose();
                 }
+                UpdateImage();
             }
         }
 

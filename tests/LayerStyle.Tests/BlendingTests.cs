@@ -7,15 +7,8 @@ using Xunit;
 public class BlendingTests
 {
     /// <summary>Overlays colour on a row of BGRA pixels whose own alpha is the layer, as UpdateImage does.</summary>
-    internal static byte[] Fill(byte[] pixels, int blendOp, int opacity, Color colour)
-    {
-        int count = pixels.Length / 4;
-        var alpha = new byte[count];
-        var result = (byte[])pixels.Clone();
-        Library.Call("IM_GetAlphaChannel", pixels, alpha, count, 1, count * 4);
-        Assert.Equal(0, Library.Call("IM_FillWithColor", result, result, alpha, count, 1, count * 4, blendOp, opacity, (int)colour.B, (int)colour.G, (int)colour.R));
-        return result;
-    }
+    internal static byte[] Fill(byte[] pixels, int blendOp, int opacity, Color colour) =>
+        Library.Effect("IM_FillWithColor", pixels, pixels.Length / 4, blendOp, opacity, (int)colour.B, (int)colour.G, (int)colour.R);
 
     static Color ColourOf(byte[] pixels, int index) => Color.FromArgb(pixels[index * 4 + 2], pixels[index * 4 + 1], pixels[index * 4]);
 

@@ -36,10 +36,13 @@ public class DialogTests
         Ui.Run(() =>
         {
             var form = Ui.MainWindow();
-            MainWindowTests.Open(form, path);
-            WithDialog(form, dialog => inside(form, dialog));
-            after?.Invoke(form);
-            form.Close();
+            try
+            {
+                MainWindowTests.Open(form, path);
+                WithDialog(form, dialog => inside(form, dialog));
+                after?.Invoke(form);
+            }
+            finally { form.Close(); }
         });
     }
 

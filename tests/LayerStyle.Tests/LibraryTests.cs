@@ -28,6 +28,24 @@ static class Library
         finally { pins.ForEach(p => p.Free()); }
     }
 
+    /// <summary>Runs an effect in place on BGRA pixels whose own alpha is the layer, as UpdateImage does.</summary>
+    public static byte[] Effect(string name, byte[] pixels, int width, params object[] args)
+    {
+        int height = pixels.Length / 4 / width;
+        var alpha = new byte[width * height];
+        var result = (byte[])pixels.Clone();
+        Call("IM_GetAlphaChannel", pixels, alpha, width, height, width * 4);
+        Assert.Equal(0, Call(name, new object[] { result, result, alpha, width, height, width * 4 }.Concat(args).ToArray()));
+        return result;
+    }
+
+    /// <summary>An opaque grey layer filling width x height.</summary>
+    public static byte[] Opaque(int width, int height) =>
+        Enumerable.Repeat(new byte[] { 128, 128, 128, 255 }, width * height).SelectMany(p => p).ToArray();
+
+    /// <summary>The red channel of each pixel.</summary>
+    public static int[] Red(byte[] pixels) => Enumerable.Range(0, pixels.Length / 4).Select(i => (int)pixels[i * 4 + 2]).ToArray();
+
     public static byte[] Curve(int contour)
     {
         var table = new byte[256];

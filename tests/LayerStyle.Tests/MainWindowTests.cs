@@ -15,10 +15,11 @@ public class MainWindowTests
         {
             Image picture = null, tile = null;
             byte[] held = null, pixels = null;
+            var earlier = Application.OpenForms.OfType<FrmTest>().ToList();
             var timer = new Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
-                var form = Application.OpenForms.OfType<FrmTest>().FirstOrDefault();
+                var form = Application.OpenForms.OfType<FrmTest>().Except(earlier).FirstOrDefault();
                 if (form == null || !form.Visible) return;
                 timer.Stop();
                 var box = Ui.Get<PictureBox>(form, "PicImage");
