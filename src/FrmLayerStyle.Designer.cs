@@ -125,6 +125,7 @@ namespace LayerStyle
 
         private void Opaicty_MB_ValueChanged(object sender, EventArgs e)
         {
+            TB_Opaciyt_MB.Value = (int)Opaicty_MB.Value;
             UpdateImage();
         }
 

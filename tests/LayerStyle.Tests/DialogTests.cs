@@ -48,6 +48,50 @@ public class DialogTests
 
     static T Get<T>(object form, string name) => Ui.Get<T>(form, name);
 
+    /// <summary>Moves each slider, then its number box: they stay in step and each move changes the picture.</summary>
+    internal static void SlidersInStep(FrmTest form, FrmLayerStyle dialog, params (string Slider, string Box, int First, int Second)[] pairs)
+    {
+        foreach (var (slider, box, first, second) in pairs)
+        {
+            var before = Ui.ImageData(form);
+            Ui.Scroll(Get<TrackBar>(dialog, slider), first);
+            Assert.Equal(first, Get<NumericUpDown>(dialog, box).Value);
+            var moved = Ui.ImageData(form);
+            Assert.False(before.SequenceEqual(moved), slider + " left the picture as it was");
+            Get<NumericUpDown>(dialog, box).Value = second;
+            Assert.Equal(second, Get<TrackBar>(dialog, slider).Value);
+            Assert.False(moved.SequenceEqual(Ui.ImageData(form)), box + " left the picture as it was");
+        }
+    }
+
+    /// <summary>Each choice of the combo box changes the picture.</summary>
+    internal static void ChoicesChange(FrmTest form, FrmLayerStyle dialog, string combo, params int[] indices)
+    {
+        foreach (int index in indices)
+        {
+            var before = Ui.ImageData(form);
+            Get<ComboBox>(dialog, combo).SelectedIndex = index;
+            Assert.False(before.SequenceEqual(Ui.ImageData(form)), $"{combo} {index} left the picture as it was");
+        }
+    }
+
+    /// <summary>Clicking the swatch opens a colour dialog; the colour picked becomes the swatch's and changes the picture.</summary>
+    internal static void PickColour(FrmTest form, FrmLayerStyle dialog, string swatch, Color colour)
+    {
+        var before = Ui.ImageData(form);
+        Ui.AnswerColour(colour);
+        Ui.Raise(Get<PictureBox>(dialog, swatch), "OnClick", EventArgs.Empty);
+        Assert.Equal(colour.ToArgb(), Get<PictureBox>(dialog, swatch).BackColor.ToArgb());
+        Assert.False(before.SequenceEqual(Ui.ImageData(form)), swatch + " left the picture as it was");
+    }
+
+    /// <summary>Unticks the bevel the dialog starts with and ticks the effect given.</summary>
+    internal static void Only(FrmLayerStyle dialog, string check)
+    {
+        Get<CheckBox>(dialog, "Chk_XMFD").Checked = false;
+        Get<CheckBox>(dialog, check).Checked = true;
+    }
+
     static readonly Color Highlight = Color.FromArgb(51, 153, 255), Grey = Color.FromArgb(240, 240, 240);
 
     [Fact]
