@@ -320,8 +320,8 @@ namespace LayerStyle
         LayerStyle.FrmLayerStyle.CopyMemory((void*)this.ImageData, (void*)this.Clone, this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4);
         this.PicSrc.Refresh();
       }
-      // Clone stays null only when the parameterless constructor was used. In that case there is
-      // nothing to free. PicSrc and ImageData are also unset on that path, so the restore above
+      // Clone is null when the parameterless constructor was used, and once it is freed here (which
+      // CmdCancel_Click checks). In that case there is nothing to free. PicSrc and ImageData are also unset on that path, so the restore above
       // would fail if it ran.
       if ((IntPtr)this.Clone != (IntPtr)0)
       {

@@ -1,7 +1,7 @@
 /* LayerStyle: the layer-style effects that FrmLayerStyle imports as LayerStyle.dll (IM_*).
    Built into libLayerStyle.so. Pixels are 32-bit BGRA with straight alpha, rows Stride bytes apart.
-   Every function returns 0 on success and a negative value, writing nothing, when a pointer is null
-   or a size is not positive. */
+   Every function returns 0 on success, and a negative value, writing nothing, when a pointer is null,
+   a size is not positive or a choice is unknown (-1), or when memory runs out (-2). */
 #include <math.h>
 #include <stdlib.h>
 
@@ -125,8 +125,8 @@ static float Channel(int BlendOp, float B, float T)
     }
 }
 
-/* The 27 modes of the blend combo boxes, in the designer's order; dissolve (1) is normal here and
-   picks its pixels in Mix. */
+/* The 27 modes of the blend combo boxes, in the designer's order; dissolve (1) is normal here, its
+   pixels picked by Coverage. */
 static void Blend(int BlendOp, const float *Below, const float *Top, float *Out)
 {
     int I;
@@ -452,43 +452,39 @@ static void Composite(unsigned char *P, float T, const float *Colour, int Below)
 
 /* ---- Drop shadow, inner shadow, satin -------------------------------------------------------- */
 
-/* The shape moved away from the light, grown, blurred, through the contour, drawn under the layer. */
-int IM_DropShadow(unsigned char *Src, unsigned char *Dest, unsigned char *Alpha, int Width, int Height, int Stride,
-                  int BlendOp, int Opacity, int Color_B, int Color_G, int Color_R, float Angle, int Distance, int Choke, int Size, int Noise, unsigned char *Contour)
+/* The shape (Inner: its outside) moved away from the light, grown, blurred, through the contour:
+   drawn under the layer for a drop shadow, blended into the layer for an inner shadow. */
+static int Shadows(unsigned char *Src, unsigned char *Dest, unsigned char *Alpha, int Width, int Height, int Stride,
+                   int BlendOp, int Opacity, int Color_B, int Color_G, int Color_R, float Angle, int Distance, int Choke, int Size, int Noise, unsigned char *Contour, int Inner)
 {
     int X, Y;
     float Colour[3], *Plane;
     if (BAD_IMAGE || Contour == NULL) return -1;
-    if ((Plane = Shadow(Alpha, Width, Height, Angle, Distance, Choke, Size, 0)) == NULL) return -2;
+    if ((Plane = Shadow(Alpha, Width, Height, Angle, Distance, Choke, Size, Inner)) == NULL) return -2;
     ToColour(Colour, Color_B, Color_G, Color_R);
     for (Y = 0; Y < Height; Y++)
         for (X = 0; X < Width; X++)
         {
+            unsigned char *P = Pixel(Src, Dest, Stride, X, Y);
             float S = Strength(Contour, Plane[Y * Width + X], Noise, X, Y);
-            Composite(Pixel(Src, Dest, Stride, X, Y), Coverage(BlendOp, Opacity, S, X, Y), Colour, 1);
+            if (Inner) Mix(P, BlendOp, Opacity, Alpha[Y * Width + X] / 255.f * S, Colour, X, Y);
+            else Composite(P, Coverage(BlendOp, Opacity, S, X, Y), Colour, 1);
         }
     free(Plane);
     return 0;
 }
 
-/* The outside of the shape moved away from the light, grown, blurred, through the contour, blended
-   into the layer: a shadow along the inner edges on the side toward the light. */
+int IM_DropShadow(unsigned char *Src, unsigned char *Dest, unsigned char *Alpha, int Width, int Height, int Stride,
+                  int BlendOp, int Opacity, int Color_B, int Color_G, int Color_R, float Angle, int Distance, int Choke, int Size, int Noise, unsigned char *Contour)
+{
+    return Shadows(Src, Dest, Alpha, Width, Height, Stride, BlendOp, Opacity, Color_B, Color_G, Color_R, Angle, Distance, Choke, Size, Noise, Contour, 0);
+}
+
+/* A shadow along the inner edges on the side toward the light. */
 int IM_InnerShadow(unsigned char *Src, unsigned char *Dest, unsigned char *Alpha, int Width, int Height, int Stride,
                    int BlendOp, int Opacity, int Color_B, int Color_G, int Color_R, float Angle, int Distance, int Choke, int Size, int Noise, unsigned char *Contour)
 {
-    int X, Y;
-    float Colour[3], *Plane;
-    if (BAD_IMAGE || Contour == NULL) return -1;
-    if ((Plane = Shadow(Alpha, Width, Height, Angle, Distance, Choke, Size, 1)) == NULL) return -2;
-    ToColour(Colour, Color_B, Color_G, Color_R);
-    for (Y = 0; Y < Height; Y++)
-        for (X = 0; X < Width; X++)
-        {
-            float S = Strength(Contour, Plane[Y * Width + X], Noise, X, Y);
-            Mix(Pixel(Src, Dest, Stride, X, Y), BlendOp, Opacity, Alpha[Y * Width + X] / 255.f * S, Colour, X, Y);
-        }
-    free(Plane);
-    return 0;
+    return Shadows(Src, Dest, Alpha, Width, Height, Stride, BlendOp, Opacity, Color_B, Color_G, Color_R, Angle, Distance, Choke, Size, Noise, Contour, 1);
 }
 
 /* Satin: where two blurred copies of the shape, moved Distance apart both ways along Angle, differ. */

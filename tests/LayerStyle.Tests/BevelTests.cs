@@ -32,19 +32,10 @@ public class BevelTests
         });
     }
 
-    /// <summary>A 20 x 20 transparent picture holding an opaque grey 10 x 10 square from (5, 5).</summary>
-    static byte[] Square()
-    {
-        var pixels = new byte[20 * 20 * 4];
-        for (int y = 5; y < 15; y++)
-            for (int x = 5; x < 15; x++) System.Array.Copy(new byte[] { 128, 128, 128, 255 }, 0, pixels, (y * 20 + x) * 4, 4);
-        return pixels;
-    }
-
     static int Grey(byte[] pixels, int x, int y) => pixels[(y * 20 + x) * 4];
 
     static byte[] Bevel(int size = 3, float angle = 120, int depth = 100, int highlight = 100, int shadow = 100) =>
-        Library.Effect("IM_BevelAndEmboss", Square(), 20, size, 0, angle, 30f, depth, 0, highlight, 255, 255, 255, 0, shadow, 0, 0, 0);
+        Library.Effect("IM_BevelAndEmboss", Pictures.Square(), 20, size, 0, angle, 30f, depth, 0, highlight, 255, 255, 255, 0, shadow, 0, 0, 0);
 
     [Fact]
     public void Bevel_LightFrom120LightensUpperLeft_From60BelowSwapsThem_TheFlatCentreStays()
@@ -64,7 +55,7 @@ public class BevelTests
     {
         Assert.Equal(128, Grey(Bevel(size: 2), 10, 8));
         Assert.NotEqual(128, Grey(Bevel(size: 6), 10, 8));
-        Assert.Equal(Square(), Bevel(depth: 0));
-        Assert.Equal(Square(), Bevel(highlight: 0, shadow: 0));
+        Assert.Equal(Pictures.Square(), Bevel(depth: 0));
+        Assert.Equal(Pictures.Square(), Bevel(highlight: 0, shadow: 0));
     }
 }

@@ -33,6 +33,15 @@ static class Pictures
         return path;
     }
 
+    /// <summary>A 20 x 20 transparent picture holding an opaque grey 10 x 10 square from (5, 5).</summary>
+    public static byte[] Square()
+    {
+        var pixels = new byte[20 * 20 * 4];
+        for (int y = 5; y < 15; y++)
+            for (int x = 5; x < 15; x++) Array.Copy(new byte[] { 128, 128, 128, 255 }, 0, pixels, (y * 20 + x) * 4, 4);
+        return pixels;
+    }
+
     public static string Argb() => Save(ArgbPixels, 3, 1);
 
     public static Bitmap FromPixels(int width, int height, byte[] bgra)

@@ -103,19 +103,10 @@ public class ShadowAndStrokeTests
         });
     }
 
-    /// <summary>A 20 x 20 transparent picture holding an opaque grey 10 x 10 square from (5, 5).</summary>
-    static byte[] Square()
-    {
-        var pixels = new byte[20 * 20 * 4];
-        for (int y = 5; y < 15; y++)
-            for (int x = 5; x < 15; x++) System.Array.Copy(new byte[] { 128, 128, 128, 255 }, 0, pixels, (y * 20 + x) * 4, 4);
-        return pixels;
-    }
-
     static byte[] At(byte[] pixels, int x, int y) => pixels.Skip((y * 20 + x) * 4).Take(4).ToArray();
 
     static byte[] Shadow(string effect, float angle, int distance, int choke, int size, int noise = 0, int contour = 0, int blendOp = 0) =>
-        Library.Effect(effect, Square(), 20, blendOp, 100, 0, 0, 0, angle, distance, choke, size, noise, Library.Curve(contour));
+        Library.Effect(effect, Pictures.Square(), 20, blendOp, 100, 0, 0, 0, angle, distance, choke, size, noise, Library.Curve(contour));
 
     [Fact]
     public void DropShadow_FallsAwayFromTheLight_UnderTheLayer()
@@ -124,7 +115,7 @@ public class ShadowAndStrokeTests
         Assert.Equal(new byte[] { 0, 0, 0, 255 }, At(shadow, 16, 17));
         Assert.Equal(0, At(shadow, 16, 9)[3]);
         Assert.Equal(0, At(shadow, 4, 4)[3]);
-        Assert.Equal(At(Square(), 10, 10), At(shadow, 10, 10));                   // hidden under the opaque layer
+        Assert.Equal(At(Pictures.Square(), 10, 10), At(shadow, 10, 10));                   // hidden under the opaque layer
         var turned = Shadow("IM_DropShadow", -60, 6, 0, 0);
         Assert.Equal(255, At(turned, 4, 3)[3]);
         Assert.Equal(0, At(turned, 16, 17)[3]);
@@ -151,25 +142,25 @@ public class ShadowAndStrokeTests
         var shadow = Shadow("IM_InnerShadow", 120, 4, 0, 0);                       // the outside moved 2 right, 3 down
         Assert.Equal(new byte[] { 0, 0, 0, 255 }, At(shadow, 6, 10));
         Assert.Equal(new byte[] { 0, 0, 0, 255 }, At(shadow, 10, 7));
-        Assert.Equal(At(Square(), 10, 10), At(shadow, 10, 10));
-        Assert.Equal(At(Square(), 14, 14), At(shadow, 14, 14));
-        Assert.Equal(At(Square(), 2, 2), At(shadow, 2, 2));
+        Assert.Equal(At(Pictures.Square(), 10, 10), At(shadow, 10, 10));
+        Assert.Equal(At(Pictures.Square(), 14, 14), At(shadow, 14, 14));
+        Assert.Equal(At(Pictures.Square(), 2, 2), At(shadow, 2, 2));
     }
 
     [Fact]
     public void Satin_ShowsWhereTheMovedCopiesDiffer_InvertReversesIt()
     {
-        byte[] Satin(int invert) => Library.Effect("IM_Gloss", Square(), 20, 0, 100, 0, 0, 0, 0f, 2, 0, invert, Library.Curve(0));
+        byte[] Satin(int invert) => Library.Effect("IM_Gloss", Pictures.Square(), 20, 0, 100, 0, 0, 0, 0f, 2, 0, invert, Library.Curve(0));
         var satin = Satin(0);
         Assert.Equal(new byte[] { 0, 0, 0, 255 }, At(satin, 5, 10));
-        Assert.Equal(At(Square(), 10, 10), At(satin, 10, 10));
+        Assert.Equal(At(Pictures.Square(), 10, 10), At(satin, 10, 10));
         var inverted = Satin(1);
-        Assert.Equal(At(Square(), 5, 10), At(inverted, 5, 10));
+        Assert.Equal(At(Pictures.Square(), 5, 10), At(inverted, 5, 10));
         Assert.Equal(new byte[] { 0, 0, 0, 255 }, At(inverted, 10, 10));
     }
 
     static byte[] Stroke(int size, int position, int soften = 0, int edge = 0) =>
-        Library.Effect("IM_Stroke", Square(), 20, 0, 100, 0, 0, 255, size, position, soften, edge, 0, Library.Curve(0));
+        Library.Effect("IM_Stroke", Pictures.Square(), 20, 0, 100, 0, 0, 255, size, position, soften, edge, 0, Library.Curve(0));
 
     static readonly byte[] Red = { 0, 0, 255, 255 };
 
@@ -180,19 +171,19 @@ public class ShadowAndStrokeTests
         Assert.Equal(Red, At(outside, 3, 10));
         Assert.Equal(Red, At(outside, 4, 10));
         Assert.Equal(0, At(outside, 2, 10)[3]);
-        Assert.Equal(At(Square(), 5, 10), At(outside, 5, 10));
+        Assert.Equal(At(Pictures.Square(), 5, 10), At(outside, 5, 10));
 
         var inside = Stroke(2, 1);
         Assert.Equal(Red, At(inside, 5, 10));
         Assert.Equal(Red, At(inside, 6, 10));
-        Assert.Equal(At(Square(), 7, 10), At(inside, 7, 10));
+        Assert.Equal(At(Pictures.Square(), 7, 10), At(inside, 7, 10));
         Assert.Equal(0, At(inside, 4, 10)[3]);
 
         var centred = Stroke(2, 2);
         Assert.Equal(Red, At(centred, 4, 10));
         Assert.Equal(Red, At(centred, 5, 10));
         Assert.Equal(0, At(centred, 3, 10)[3]);
-        Assert.Equal(At(Square(), 6, 10), At(centred, 6, 10));
+        Assert.Equal(At(Pictures.Square(), 6, 10), At(centred, 6, 10));
     }
 
     [Fact]
@@ -200,8 +191,8 @@ public class ShadowAndStrokeTests
     {
         var centre = Stroke(2, 1, edge: 1);
         Assert.Equal(Red, At(centre, 9, 9));
-        Assert.Equal(At(Square(), 5, 9), At(centre, 5, 9));
-        Assert.Equal(At(Square(), 6, 9), At(centre, 6, 9));
+        Assert.Equal(At(Pictures.Square(), 5, 9), At(centre, 5, 9));
+        Assert.Equal(At(Pictures.Square(), 6, 9), At(centre, 6, 9));
 
         Assert.InRange(At(Stroke(2, 0, soften: 2), 2, 10)[3], 1, 254);
     }
