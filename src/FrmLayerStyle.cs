@@ -270,7 +270,6 @@ namespace LayerStyle
       // FormClosing, which under Mono runs first (the button's DialogResult closes the form before
       // Click is raised): it has then restored the pixels and freed Clone, and nothing is left to do.
       if ((IntPtr)this.Clone == IntPtr.Zero) return;
-      this.PicSrc.Image.SelectActiveFrame(System.Drawing.Imaging.FrameDimension.Page, 0);
       LayerStyle.FrmLayerStyle.CopyMemory((void*)this.ImageData, (void*)this.Clone, this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4);
       this.PicSrc.Refresh();
     }
