@@ -247,7 +247,7 @@ int IM_FillWithGradient(unsigned char *Src, unsigned char *Dest, unsigned char *
         {
             unsigned char *P = Pixel(Src, Dest, Stride, X, Y);
             float T, F, Colour[3], Strength, Along = (X - CX) * DX + (Y - CY) * DY;
-            const Stop *S = Stops + First[Color];
+            const Stop *S;
             if (Alpha[Y * Width + X] == 0) continue;
             switch (GradientStyle)
             {
@@ -258,7 +258,8 @@ int IM_FillWithGradient(unsigned char *Src, unsigned char *Dest, unsigned char *
             }
             T = Clamp(T);
             if (Invert) T = 1 - T;
-            for (I = First[Color]; I < First[Color + 1] - 2 && Stops[I + 1].Pos < T; I++) S++;
+            for (I = First[Color]; I < First[Color + 1] - 2 && Stops[I + 1].Pos < T; I++) ;
+            S = Stops + I;
             F = Clamp((T - S[0].Pos) / (S[1].Pos - S[0].Pos));
             if (Soften) F = F * F * (3 - 2 * F);
             ToColour(Colour, S[0].B + (S[1].B - S[0].B) * F, S[0].G + (S[1].G - S[0].G) * F, S[0].R + (S[1].R - S[0].R) * F);
