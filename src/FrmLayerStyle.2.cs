@@ -1655,6 +1655,11 @@ namespace LayerStyle
             this.Angle_JB.Name = "Angle_JB";
             this.Angle_JB.Size = new System.Drawing.Size(65, 21);
             this.Angle_JB.TabIndex = 82;
+            this.Angle_JB.Value = new decimal(new int[] {
+            30,
+            0,
+            0,
+            0});
             this.Angle_JB.ValueChanged += new System.EventHandler(this.Angle_JB_ValueChanged);
             // 
             // TB_Angle_JB

@@ -449,6 +449,7 @@ namespace LayerStyle
             if (p.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 System.Drawing.Bitmap pattern = (System.Drawing.Bitmap)System.Drawing.Image.FromFile(p.FileName);
+                System.Drawing.Image OldPattern = this.PicPattern_TA.Image;
                 if (pattern.PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
                 {
                     this.PicPattern_TA.Image = pattern;
@@ -462,15 +463,16 @@ namespace LayerStyle
                         if (pattern.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
                         {
                             System.Drawing.Imaging.BitmapData oldData = pattern.LockBits(new System.Drawing.Rectangle(0, 0, pattern.Width, pattern.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
+                            System.Drawing.Color[] Palette = pattern.Palette.Entries;
                             for (int i = 0; i < pattern.Height; i++)
                             {
                                 byte* Src = (byte*)(((System.IntPtr)oldData.Scan0).ToPointer()) + i * oldData.Stride;
                                 byte* Dst = (byte*)(((System.IntPtr)NewData.Scan0).ToPointer()) + i * NewData.Stride;
                                 for (int j = 0; j < pattern.Width; j++)
                                 {
-                                    *Dst++ = Src[j];
-                                    *Dst++ = Src[j];
-                                    *Dst++ = Src[j];
+                                    *Dst++ = Palette[Src[j]].B;
+                                    *Dst++ = Palette[Src[j]].G;
+                                    *Dst++ = Palette[Src[j]].R;
                                 }
                             }
                             pattern.UnlockBits(oldData);
@@ -494,11 +496,19 @@ namespace LayerStyle
                             }
                             pattern.UnlockBits(oldData);
                         }
+                        else
+                        {
+                            // Every other format is converted to 24 bits by LockBits itself.
+                            System.Drawing.Imaging.BitmapData oldData = pattern.LockBits(new System.Drawing.Rectangle(0, 0, pattern.Width, pattern.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                            CopyMemory((byte*)NewData.Scan0, (byte*)oldData.Scan0, NewData.Stride * pattern.Height);
+                            pattern.UnlockBits(oldData);
+                        }
                     }
                     NewPattern.UnlockBits(NewData);
                     this.PicPattern_TA.Image = NewPattern;
                     pattern.Dispose();
                 }
+                OldPattern.Dispose();
                 UpdateImage();
             }
         }

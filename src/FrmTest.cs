@@ -153,17 +153,12 @@ namespace LayerStyle
                 Bitmap src = (Bitmap)Image.FromFile(dialog.FileName);
 
 
-                // A 32-bit ARGB image is shown as it is, without copying.
+                // A 32-bit ARGB image is shown as it is, without converting.
                 if (src.PixelFormat == PixelFormat.Format32bppArgb)
                 {
                     //32位图覆盖面板
-                    PicImage.Image = src;
-
-                    BitmapData bmpdata = src.LockBits(new Rectangle(0, 0, src.Width, src.Height),
-                        ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
-
-                    ImageData = (byte*)bmpdata.Scan0;
-                    src.UnlockBits(bmpdata);
+                    ShowPicture(src);
+                    src.Dispose();
                 }
                 else
                 {
@@ -180,6 +175,7 @@ namespace LayerStyle
                     {
                         BitmapData srcdata = src.LockBits(new Rectangle(0, 0, src.Width, src.Height), 
                             ImageLockMode.ReadWrite, PixelFormat.Format8bppIndexed);
+                        Color[] palette = src.Palette.Entries;
 
                         for (int y = 0; y < src.Height; y++)
                         {
@@ -193,9 +189,10 @@ namespace LayerStyle
                             {
                                 //转换为32位图
 
-                                dest_p[0] = dest_p[1] = dest_p[2] = src_p[x];
-                                // The palette index byte is written to blue, green and red alike,
-                                // so the pixel comes out grey. Alpha is set fully opaque.
+                                // The palette index byte picks the colour. Alpha is set fully opaque.
+                                dest_p[0] = palette[src_p[x]].B;
+                                dest_p[1] = palette[src_p[x]].G;
+                                dest_p[2] = palette[src_p[x]].R;
                                 dest_p[3] = 255;
 
                                 dest_p += 4;
@@ -233,19 +230,28 @@ namespace LayerStyle
                         src.UnlockBits(srcdata);
 
                     }
+                    else
+                    {
+                        // Every other format (32-bit RGB, premultiplied, 1- or 4-bit indexed) is
+                        // converted by LockBits itself.
+                        BitmapData srcdata = src.LockBits(new Rectangle(0, 0, src.Width, src.Height),
+                            ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+                        CopyMemory((void*)bmpdata.Scan0, (void*)srcdata.Scan0, bmpdata.Stride * bmp.Height);
+                        src.UnlockBits(srcdata);
+                    }
 
                     bmp.UnlockBits(bmpdata);
 
 
-                    PicImage.Image = bmp;
+                    ShowPicture(bmp);
+                    bmp.Dispose();
 
-                    ImageData = (byte*)bmpdata.Scan0;
-
-                    // The pixels now live in bmp, so src can be released. This also frees the file
+                    // The pixels now live in the shown copy, so src can be released. This also frees the file
                     // handle that Image.FromFile keeps open.
                     src.Dispose();
                 } 
             }
+            dialog.Dispose();
         }
 
         private void CmdSave_Click(object sender, EventArgs e)
@@ -264,6 +270,7 @@ namespace LayerStyle
                 else if (dialog.FilterIndex == 2) PicImage.Image.Save(dialog.FileName, ImageFormat.Jpeg);
                 else if (dialog.FilterIndex == 3) PicImage.Image.Save(dialog.FileName, ImageFormat.Png);
             }
+            dialog.Dispose();
         }
 
         private unsafe void FrmTest_Load(object sender, EventArgs e)
@@ -273,27 +280,44 @@ namespace LayerStyle
             Color ColorWhite = Color.White;
 
             Graphics g = Graphics.FromImage(buffer);
+            SolidBrush BrushLight = new SolidBrush(ColorLight), BrushWhite = new SolidBrush(ColorWhite);
             // This draws a 16x16 tile of four 8x8 squares. Tiled as the background, it forms the
             // checkerboard that shows through transparent pixels.
-            g.FillRectangle(new SolidBrush(ColorLight), 0, 0, 8, 8);
-            g.FillRectangle(new SolidBrush(ColorWhite), 8, 0, 8, 8);
-            g.FillRectangle(new SolidBrush(ColorWhite), 0, 8, 8, 8);
-            g.FillRectangle(new SolidBrush(ColorLight), 8, 8, 8, 8);
+            g.FillRectangle(BrushLight, 0, 0, 8, 8);
+            g.FillRectangle(BrushWhite, 8, 0, 8, 8);
+            g.FillRectangle(BrushWhite, 0, 8, 8, 8);
+            g.FillRectangle(BrushLight, 8, 8, 8, 8);
+            g.Dispose();
+            BrushLight.Dispose();
+            BrushWhite.Dispose();
 
             PicImage.BackgroundImage = buffer;
 
 
 
-            // The image set in the designer is locked as 32-bit ARGB. This gives ImageData a value
-            // before any file has been opened.
-            BitmapData bmpdata = ((Bitmap)PicImage.Image).LockBits(
-                new Rectangle(0, 0, PicImage.Image.Width, PicImage.Image.Height), 
-                ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+            // The image set in the designer is shown through ShowPicture. This gives ImageData a
+            // value before any file has been opened.
+            ShowPicture((Bitmap)PicImage.Image);
 
+        }
 
-            ImageData = (byte*)bmpdata.Scan0;
-            ((Bitmap)PicImage.Image).UnlockBits(bmpdata);
+        /// <summary>
+        /// Shows a 32-bit ARGB copy of bmp in a bitmap built over memory that this form owns, so ImageData
+        /// stays the shown pixels after every lock is released. The picture and memory it replaces are freed.
+        /// </summary>
+        private unsafe void ShowPicture(Bitmap bmp)
+        {
+            Image old = PicImage.Image;
+            IntPtr oldData = (IntPtr)ImageData;
+            BitmapData bmpdata = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height),
+                ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            ImageData = (byte*)Marshal.AllocHGlobal(bmpdata.Stride * bmp.Height);
+            CopyMemory(ImageData, (void*)bmpdata.Scan0, bmpdata.Stride * bmp.Height);
+            bmp.UnlockBits(bmpdata);
 
+            PicImage.Image = new Bitmap(bmp.Width, bmp.Height, bmpdata.Stride, PixelFormat.Format32bppArgb, (IntPtr)ImageData);
+            old.Dispose();
+            Marshal.FreeHGlobal(oldData);
         }
 
         private void FrmTest_FormClosed(object sender, FormClosedEventArgs e)
@@ -307,6 +331,7 @@ namespace LayerStyle
             FrmLayerStyle dialog = new FrmLayerStyle(PicImage, ImageData);
             // The dialog is modal and receives the picture box together with ImageData.
             dialog.ShowDialog();
+            dialog.Dispose();
         }
 
         private void FrmTest_Resize(object sender, EventArgs e)

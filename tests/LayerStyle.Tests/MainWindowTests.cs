@@ -50,14 +50,19 @@ public class MainWindowTests
     }
 
     [Fact]
-    public void Open_Shows32BitPicturesAsTheyAre_Makes24BitOpaqueAnd8BitGrey()
+    public void Open_Shows32BitPicturesAsTheyAre_ConvertsOtherFormatsToOpaque32Bit()
     {
-        string argb = Pictures.Argb(), rgb = Ui.TempFile(".bmp"), indexed = Ui.TempFile(".bmp");
+        string argb = Pictures.Argb(), rgb = Ui.TempFile(".bmp"), indexed = Ui.TempFile(".bmp"), rgb32 = Ui.TempFile(".bmp");
         using (var bitmap = new Bitmap(2, 1, PixelFormat.Format24bppRgb))
         {
             bitmap.SetPixel(0, 0, Color.FromArgb(10, 20, 30));
             bitmap.SetPixel(1, 0, Color.FromArgb(200, 150, 100));
             bitmap.Save(rgb, ImageFormat.Bmp);
+        }
+        using (var bitmap = new Bitmap(1, 1, PixelFormat.Format32bppRgb))
+        {
+            bitmap.SetPixel(0, 0, Color.FromArgb(70, 80, 90));
+            bitmap.Save(rgb32, ImageFormat.Bmp);
         }
         Pictures.Write8BitBmp(indexed, 3, 1, new byte[] { 0, 90, 255 });
 
@@ -75,7 +80,10 @@ public class MainWindowTests
             Assert.Equal(new byte[] { 30, 20, 10, 255, 100, 150, 200, 255 }, Ui.ImageData(form));
 
             Open(form, indexed);
-            Assert.Equal(new byte[] { 0, 0, 0, 255, 90, 90, 90, 255, 255, 255, 255, 255 }, Ui.ImageData(form));
+            Assert.Equal(new byte[] { 0, 255, 40, 255, 90, 165, 40, 255, 255, 0, 40, 255 }, Ui.ImageData(form));
+
+            Open(form, rgb32);
+            Assert.Equal(new byte[] { 90, 80, 70, 255 }, Ui.ImageData(form));
             form.Close();
         });
     }

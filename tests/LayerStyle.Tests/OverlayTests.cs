@@ -24,6 +24,7 @@ public class OverlayTests
         {
             Get<CheckBox>(dialog, "Chk_XMFD").Checked = false;
             Get<CheckBox>(dialog, "Chk_JBDJ").Checked = true;
+            Get<NumericUpDown>(dialog, "Angle_JB").Value = 0;                                       // left to right
             var rainbow = Ui.ImageData(form);
             Assert.Equal(Pictures.PixelAt(Pictures.Layer, 12, 20), Pictures.PixelAt(rainbow, 12, 20)); // transparent end
             Assert.Equal(Pictures.PixelAt(Pictures.Layer, 20, 5), Pictures.PixelAt(rainbow, 20, 5));   // outside the layer

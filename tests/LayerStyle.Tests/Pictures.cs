@@ -52,7 +52,7 @@ static class Pictures
         return bitmap;
     }
 
-    /// <summary>An 8-bit indexed BMP with a grey palette, one index per pixel, rows top-down.</summary>
+    /// <summary>An 8-bit indexed BMP whose palette entry i is BGR (i, 255 - i, 40), one index per pixel, rows top-down.</summary>
     public static void Write8BitBmp(string path, int width, int height, byte[] indices)
     {
         int stride = (width + 3) & ~3, offset = 14 + 40 + 1024;
@@ -61,7 +61,7 @@ static class Pictures
             writer.Write((byte)'B'); writer.Write((byte)'M'); writer.Write(offset + stride * height); writer.Write(0); writer.Write(offset);
             writer.Write(40); writer.Write(width); writer.Write(height); writer.Write((short)1); writer.Write((short)8);
             writer.Write(0); writer.Write(stride * height); writer.Write(2835); writer.Write(2835); writer.Write(256); writer.Write(0);
-            for (int i = 0; i < 256; i++) writer.Write(new byte[] { (byte)i, (byte)i, (byte)i, 0 });
+            for (int i = 0; i < 256; i++) writer.Write(new byte[] { (byte)i, (byte)(255 - i), 40, 0 });
             for (int y = height - 1; y >= 0; y--)
             {
                 writer.Write(indices, y * width, width);
