@@ -46,14 +46,14 @@ namespace LayerStyle
             this.Rad_Edge_MB = new System.Windows.Forms.RadioButton();
             this.Rad_Center_MB = new System.Windows.Forms.RadioButton();
             this.label3 = new System.Windows.Forms.Label();
-            this.TB_Opaciyt_MB = new System.Windows.Forms.TrackBar();
+            this.TB_Opacity_MB = new System.Windows.Forms.TrackBar();
             this.label2 = new System.Windows.Forms.Label();
             this.TB_Size_MB = new System.Windows.Forms.TrackBar();
             this.CmbPos_MB = new System.Windows.Forms.ComboBox();
             this.label15 = new System.Windows.Forms.Label();
             this.Size_MB = new System.Windows.Forms.NumericUpDown();
             this.label16 = new System.Windows.Forms.Label();
-            this.Opaicty_MB = new System.Windows.Forms.NumericUpDown();
+            this.Opacity_MB = new System.Windows.Forms.NumericUpDown();
             this.label19 = new System.Windows.Forms.Label();
             this.CmbBlendMode_MB = new System.Windows.Forms.ComboBox();
             this.label20 = new System.Windows.Forms.Label();
@@ -83,9 +83,9 @@ namespace LayerStyle
             this.Angle_NYY = new System.Windows.Forms.NumericUpDown();
             this.TB_Angle_NYY = new System.Windows.Forms.TrackBar();
             this.label17 = new System.Windows.Forms.Label();
-            this.TB_Opaciyt_NYY = new System.Windows.Forms.TrackBar();
+            this.TB_Opacity_NYY = new System.Windows.Forms.TrackBar();
             this.label6 = new System.Windows.Forms.Label();
-            this.Opaicty_NYY = new System.Windows.Forms.NumericUpDown();
+            this.Opacity_NYY = new System.Windows.Forms.NumericUpDown();
             this.label5 = new System.Windows.Forms.Label();
             this.PicColor_NYY = new System.Windows.Forms.PictureBox();
             this.CmbBlendMode_NYY = new System.Windows.Forms.ComboBox();
@@ -153,7 +153,7 @@ namespace LayerStyle
             this.Depth_XMFD = new System.Windows.Forms.NumericUpDown();
             this.TB_Depth_XMFD = new System.Windows.Forms.TrackBar();
             this.label66 = new System.Windows.Forms.Label();
-            this.PicShadow_XFMD = new System.Windows.Forms.PictureBox();
+            this.PicShadow_XMFD = new System.Windows.Forms.PictureBox();
             this.label64 = new System.Windows.Forms.Label();
             this.PicHighlight_XMFD = new System.Windows.Forms.PictureBox();
             this.label63 = new System.Windows.Forms.Label();
@@ -166,7 +166,7 @@ namespace LayerStyle
             this.TB_Angle_XMFD = new System.Windows.Forms.TrackBar();
             this.label62 = new System.Windows.Forms.Label();
             this.label58 = new System.Windows.Forms.Label();
-            this.TB_Size_XFMD = new System.Windows.Forms.TrackBar();
+            this.TB_Size_XMFD = new System.Windows.Forms.TrackBar();
             this.Size_XMFD = new System.Windows.Forms.NumericUpDown();
             this.label60 = new System.Windows.Forms.Label();
             this.GP_TA = new System.Windows.Forms.GroupBox();
@@ -222,10 +222,10 @@ namespace LayerStyle
             ((System.ComponentModel.ISupportInitialize)(this.TB_Noise_MB)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Soft_MB)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.Soft_MB)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.TB_Opaciyt_MB)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.TB_Opacity_MB)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Size_MB)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.Size_MB)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.Opaicty_MB)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.Opacity_MB)).BeginInit();
             this.GP_MB_TC.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.PicColor_MB)).BeginInit();
             this.GP_NYY_JG.SuspendLayout();
@@ -239,8 +239,8 @@ namespace LayerStyle
             ((System.ComponentModel.ISupportInitialize)(this.TB_Distance_NYY)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.Angle_NYY)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Angle_NYY)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.TB_Opaciyt_NYY)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.Opaicty_NYY)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.TB_Opacity_NYY)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.Opacity_NYY)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.PicColor_NYY)).BeginInit();
             this.GP_GZ.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.Size_GZ)).BeginInit();
@@ -269,13 +269,13 @@ namespace LayerStyle
             ((System.ComponentModel.ISupportInitialize)(this.Opacity_XMFD_H)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.Depth_XMFD)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Depth_XMFD)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.PicShadow_XFMD)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.PicShadow_XMFD)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.PicHighlight_XMFD)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.Height_XMFD)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Height_XMFD)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.Angle_XMFD)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Angle_XMFD)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.TB_Size_XFMD)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.TB_Size_XMFD)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.Size_XMFD)).BeginInit();
             this.GP_TA.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.Zoom_TA)).BeginInit();
@@ -483,14 +483,14 @@ namespace LayerStyle
             this.GP_MB_JG.Controls.Add(this.Rad_Edge_MB);
             this.GP_MB_JG.Controls.Add(this.Rad_Center_MB);
             this.GP_MB_JG.Controls.Add(this.label3);
-            this.GP_MB_JG.Controls.Add(this.TB_Opaciyt_MB);
+            this.GP_MB_JG.Controls.Add(this.TB_Opacity_MB);
             this.GP_MB_JG.Controls.Add(this.label2);
             this.GP_MB_JG.Controls.Add(this.TB_Size_MB);
             this.GP_MB_JG.Controls.Add(this.CmbPos_MB);
             this.GP_MB_JG.Controls.Add(this.label15);
             this.GP_MB_JG.Controls.Add(this.Size_MB);
             this.GP_MB_JG.Controls.Add(this.label16);
-            this.GP_MB_JG.Controls.Add(this.Opaicty_MB);
+            this.GP_MB_JG.Controls.Add(this.Opacity_MB);
             this.GP_MB_JG.Controls.Add(this.label19);
             this.GP_MB_JG.Controls.Add(this.CmbBlendMode_MB);
             this.GP_MB_JG.Controls.Add(this.label20);
@@ -636,17 +636,17 @@ namespace LayerStyle
             this.label3.TabIndex = 65;
             this.label3.Text = "%";
             // 
-            // TB_Opaciyt_MB
+            // TB_Opacity_MB
             // 
-            this.TB_Opaciyt_MB.AutoSize = false;
-            this.TB_Opaciyt_MB.Location = new System.Drawing.Point(84, 120);
-            this.TB_Opaciyt_MB.Maximum = 100;
-            this.TB_Opaciyt_MB.Name = "TB_Opaciyt_MB";
-            this.TB_Opaciyt_MB.Size = new System.Drawing.Size(100, 20);
-            this.TB_Opaciyt_MB.TabIndex = 64;
-            this.TB_Opaciyt_MB.TickStyle = System.Windows.Forms.TickStyle.None;
-            this.TB_Opaciyt_MB.Value = 75;
-            this.TB_Opaciyt_MB.Scroll += new System.EventHandler(this.TB_Opaciyt_MB_Scroll);
+            this.TB_Opacity_MB.AutoSize = false;
+            this.TB_Opacity_MB.Location = new System.Drawing.Point(84, 120);
+            this.TB_Opacity_MB.Maximum = 100;
+            this.TB_Opacity_MB.Name = "TB_Opacity_MB";
+            this.TB_Opacity_MB.Size = new System.Drawing.Size(100, 20);
+            this.TB_Opacity_MB.TabIndex = 64;
+            this.TB_Opacity_MB.TickStyle = System.Windows.Forms.TickStyle.None;
+            this.TB_Opacity_MB.Value = 75;
+            this.TB_Opacity_MB.Scroll += new System.EventHandler(this.TB_Opacity_MB_Scroll);
             // 
             // label2
             // 
@@ -725,18 +725,18 @@ namespace LayerStyle
             this.label16.TabIndex = 49;
             this.label16.Text = "大小：";
             // 
-            // Opaicty_MB
+            // Opacity_MB
             // 
-            this.Opaicty_MB.Location = new System.Drawing.Point(190, 117);
-            this.Opaicty_MB.Name = "Opaicty_MB";
-            this.Opaicty_MB.Size = new System.Drawing.Size(65, 21);
-            this.Opaicty_MB.TabIndex = 44;
-            this.Opaicty_MB.Value = new decimal(new int[] {
+            this.Opacity_MB.Location = new System.Drawing.Point(190, 117);
+            this.Opacity_MB.Name = "Opacity_MB";
+            this.Opacity_MB.Size = new System.Drawing.Size(65, 21);
+            this.Opacity_MB.TabIndex = 44;
+            this.Opacity_MB.Value = new decimal(new int[] {
             75,
             0,
             0,
             0});
-            this.Opaicty_MB.ValueChanged += new System.EventHandler(this.Opaicty_MB_ValueChanged);
+            this.Opacity_MB.ValueChanged += new System.EventHandler(this.Opacity_MB_ValueChanged);
             // 
             // label19
             // 
@@ -863,9 +863,9 @@ namespace LayerStyle
             this.GP_NYY_JG.Controls.Add(this.Angle_NYY);
             this.GP_NYY_JG.Controls.Add(this.TB_Angle_NYY);
             this.GP_NYY_JG.Controls.Add(this.label17);
-            this.GP_NYY_JG.Controls.Add(this.TB_Opaciyt_NYY);
+            this.GP_NYY_JG.Controls.Add(this.TB_Opacity_NYY);
             this.GP_NYY_JG.Controls.Add(this.label6);
-            this.GP_NYY_JG.Controls.Add(this.Opaicty_NYY);
+            this.GP_NYY_JG.Controls.Add(this.Opacity_NYY);
             this.GP_NYY_JG.Controls.Add(this.label5);
             this.GP_NYY_JG.Controls.Add(this.PicColor_NYY);
             this.GP_NYY_JG.Controls.Add(this.CmbBlendMode_NYY);
@@ -1123,17 +1123,17 @@ namespace LayerStyle
             this.label17.TabIndex = 68;
             this.label17.Text = "角度：";
             // 
-            // TB_Opaciyt_NYY
+            // TB_Opacity_NYY
             // 
-            this.TB_Opaciyt_NYY.AutoSize = false;
-            this.TB_Opaciyt_NYY.Location = new System.Drawing.Point(90, 55);
-            this.TB_Opaciyt_NYY.Maximum = 100;
-            this.TB_Opaciyt_NYY.Name = "TB_Opaciyt_NYY";
-            this.TB_Opaciyt_NYY.Size = new System.Drawing.Size(100, 20);
-            this.TB_Opaciyt_NYY.TabIndex = 67;
-            this.TB_Opaciyt_NYY.TickStyle = System.Windows.Forms.TickStyle.None;
-            this.TB_Opaciyt_NYY.Value = 75;
-            this.TB_Opaciyt_NYY.Scroll += new System.EventHandler(this.TB_Opaciyt_NYY_Scroll);
+            this.TB_Opacity_NYY.AutoSize = false;
+            this.TB_Opacity_NYY.Location = new System.Drawing.Point(90, 55);
+            this.TB_Opacity_NYY.Maximum = 100;
+            this.TB_Opacity_NYY.Name = "TB_Opacity_NYY";
+            this.TB_Opacity_NYY.Size = new System.Drawing.Size(100, 20);
+            this.TB_Opacity_NYY.TabIndex = 67;
+            this.TB_Opacity_NYY.TickStyle = System.Windows.Forms.TickStyle.None;
+            this.TB_Opacity_NYY.Value = 75;
+            this.TB_Opacity_NYY.Scroll += new System.EventHandler(this.TB_Opacity_NYY_Scroll);
             // 
             // label6
             // 
@@ -1144,18 +1144,18 @@ namespace LayerStyle
             this.label6.TabIndex = 66;
             this.label6.Text = "%";
             // 
-            // Opaicty_NYY
+            // Opacity_NYY
             // 
-            this.Opaicty_NYY.Location = new System.Drawing.Point(202, 56);
-            this.Opaicty_NYY.Name = "Opaicty_NYY";
-            this.Opaicty_NYY.Size = new System.Drawing.Size(65, 21);
-            this.Opaicty_NYY.TabIndex = 47;
-            this.Opaicty_NYY.Value = new decimal(new int[] {
+            this.Opacity_NYY.Location = new System.Drawing.Point(202, 56);
+            this.Opacity_NYY.Name = "Opacity_NYY";
+            this.Opacity_NYY.Size = new System.Drawing.Size(65, 21);
+            this.Opacity_NYY.TabIndex = 47;
+            this.Opacity_NYY.Value = new decimal(new int[] {
             75,
             0,
             0,
             0});
-            this.Opaicty_NYY.ValueChanged += new System.EventHandler(this.Opaicty_NYY_ValueChanged);
+            this.Opacity_NYY.ValueChanged += new System.EventHandler(this.Opacity_NYY_ValueChanged);
             // 
             // label5
             // 
@@ -1868,7 +1868,7 @@ namespace LayerStyle
             this.GP_XMFD.Controls.Add(this.Depth_XMFD);
             this.GP_XMFD.Controls.Add(this.TB_Depth_XMFD);
             this.GP_XMFD.Controls.Add(this.label66);
-            this.GP_XMFD.Controls.Add(this.PicShadow_XFMD);
+            this.GP_XMFD.Controls.Add(this.PicShadow_XMFD);
             this.GP_XMFD.Controls.Add(this.label64);
             this.GP_XMFD.Controls.Add(this.PicHighlight_XMFD);
             this.GP_XMFD.Controls.Add(this.label63);
@@ -1881,7 +1881,7 @@ namespace LayerStyle
             this.GP_XMFD.Controls.Add(this.TB_Angle_XMFD);
             this.GP_XMFD.Controls.Add(this.label62);
             this.GP_XMFD.Controls.Add(this.label58);
-            this.GP_XMFD.Controls.Add(this.TB_Size_XFMD);
+            this.GP_XMFD.Controls.Add(this.TB_Size_XMFD);
             this.GP_XMFD.Controls.Add(this.Size_XMFD);
             this.GP_XMFD.Controls.Add(this.label60);
             this.GP_XMFD.Location = new System.Drawing.Point(755, 249);
@@ -2139,15 +2139,15 @@ namespace LayerStyle
             this.label66.TabIndex = 88;
             this.label66.Text = "深度：";
             // 
-            // PicShadow_XFMD
+            // PicShadow_XMFD
             // 
-            this.PicShadow_XFMD.BackColor = System.Drawing.Color.Black;
-            this.PicShadow_XFMD.Location = new System.Drawing.Point(195, 221);
-            this.PicShadow_XFMD.Name = "PicShadow_XFMD";
-            this.PicShadow_XFMD.Size = new System.Drawing.Size(48, 19);
-            this.PicShadow_XFMD.TabIndex = 87;
-            this.PicShadow_XFMD.TabStop = false;
-            this.PicShadow_XFMD.Click += new System.EventHandler(this.PicShadow_XFMD_Click);
+            this.PicShadow_XMFD.BackColor = System.Drawing.Color.Black;
+            this.PicShadow_XMFD.Location = new System.Drawing.Point(195, 221);
+            this.PicShadow_XMFD.Name = "PicShadow_XMFD";
+            this.PicShadow_XMFD.Size = new System.Drawing.Size(48, 19);
+            this.PicShadow_XMFD.TabIndex = 87;
+            this.PicShadow_XMFD.TabStop = false;
+            this.PicShadow_XMFD.Click += new System.EventHandler(this.PicShadow_XMFD_Click);
             // 
             // label64
             // 
@@ -2288,18 +2288,18 @@ namespace LayerStyle
             this.label58.TabIndex = 63;
             this.label58.Text = "像素";
             // 
-            // TB_Size_XFMD
+            // TB_Size_XMFD
             // 
-            this.TB_Size_XFMD.AutoSize = false;
-            this.TB_Size_XFMD.Location = new System.Drawing.Point(56, 24);
-            this.TB_Size_XFMD.Maximum = 250;
-            this.TB_Size_XFMD.Minimum = 1;
-            this.TB_Size_XFMD.Name = "TB_Size_XFMD";
-            this.TB_Size_XFMD.Size = new System.Drawing.Size(100, 20);
-            this.TB_Size_XFMD.TabIndex = 62;
-            this.TB_Size_XFMD.TickStyle = System.Windows.Forms.TickStyle.None;
-            this.TB_Size_XFMD.Value = 5;
-            this.TB_Size_XFMD.Scroll += new System.EventHandler(this.TB_Size_XFMD_Scroll);
+            this.TB_Size_XMFD.AutoSize = false;
+            this.TB_Size_XMFD.Location = new System.Drawing.Point(56, 24);
+            this.TB_Size_XMFD.Maximum = 250;
+            this.TB_Size_XMFD.Minimum = 1;
+            this.TB_Size_XMFD.Name = "TB_Size_XMFD";
+            this.TB_Size_XMFD.Size = new System.Drawing.Size(100, 20);
+            this.TB_Size_XMFD.TabIndex = 62;
+            this.TB_Size_XMFD.TickStyle = System.Windows.Forms.TickStyle.None;
+            this.TB_Size_XMFD.Value = 5;
+            this.TB_Size_XMFD.Scroll += new System.EventHandler(this.TB_Size_XMFD_Scroll);
             // 
             // Size_XMFD
             // 
@@ -2375,7 +2375,7 @@ namespace LayerStyle
             0,
             0,
             0});
-            this.Zoom_TA.ValueChanged += new System.EventHandler(this._Zoom_TA_ValueChanged);
+            this.Zoom_TA.ValueChanged += new System.EventHandler(this.Zoom_TA_ValueChanged);
             // 
             // TB_Zoom_TA
             // 
@@ -2418,7 +2418,7 @@ namespace LayerStyle
             this.TB_Opacity_TA.TabIndex = 73;
             this.TB_Opacity_TA.TickStyle = System.Windows.Forms.TickStyle.None;
             this.TB_Opacity_TA.Value = 75;
-            this.TB_Opacity_TA.Scroll += new System.EventHandler(this.TB_Opacity_TZ_Scroll);
+            this.TB_Opacity_TA.Scroll += new System.EventHandler(this.TB_Opacity_TA_Scroll);
             // 
             // Opacity_TA
             // 
@@ -3018,10 +3018,10 @@ namespace LayerStyle
             ((System.ComponentModel.ISupportInitialize)(this.TB_Noise_MB)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Soft_MB)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.Soft_MB)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.TB_Opaciyt_MB)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.TB_Opacity_MB)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Size_MB)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.Size_MB)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.Opaicty_MB)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.Opacity_MB)).EndInit();
             this.GP_MB_TC.ResumeLayout(false);
             this.GP_MB_TC.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.PicColor_MB)).EndInit();
@@ -3037,8 +3037,8 @@ namespace LayerStyle
             ((System.ComponentModel.ISupportInitialize)(this.TB_Distance_NYY)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.Angle_NYY)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Angle_NYY)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.TB_Opaciyt_NYY)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.Opaicty_NYY)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.TB_Opacity_NYY)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.Opacity_NYY)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.PicColor_NYY)).EndInit();
             this.GP_GZ.ResumeLayout(false);
             this.GP_GZ.PerformLayout();
@@ -3070,13 +3070,13 @@ namespace LayerStyle
             ((System.ComponentModel.ISupportInitialize)(this.Opacity_XMFD_H)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.Depth_XMFD)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Depth_XMFD)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.PicShadow_XFMD)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.PicShadow_XMFD)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.PicHighlight_XMFD)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.Height_XMFD)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Height_XMFD)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.Angle_XMFD)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.TB_Angle_XMFD)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.TB_Size_XFMD)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.TB_Size_XMFD)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.Size_XMFD)).EndInit();
             this.GP_TA.ResumeLayout(false);
             this.GP_TA.PerformLayout();

@@ -62,16 +62,16 @@ namespace LayerStyle
                     if (Chk_NYY.Checked)
                     {
                         IM_GetCurveTable(CmbContour_NYY.SelectedIndex, curve);
-                        IM_InnerShadow(ImageData, ImageData, Mask, PicSrc.Image.Width, PicSrc.Image.Height, PicSrc.Image.Width * 4, CmbBlendMode_NYY.SelectedIndex, (int)Opaicty_NYY.Value, PicColor_NYY.BackColor.B, PicColor_NYY.BackColor.G, PicColor_NYY.BackColor.R, (int)Angle_NYY.Value, (int)Distance_NYY.Value, (int)Choke_NYY.Value, (int)Size_NYY.Value, (int)Noise_NYY.Value, curve);
+                        IM_InnerShadow(ImageData, ImageData, Mask, PicSrc.Image.Width, PicSrc.Image.Height, PicSrc.Image.Width * 4, CmbBlendMode_NYY.SelectedIndex, (int)Opacity_NYY.Value, PicColor_NYY.BackColor.B, PicColor_NYY.BackColor.G, PicColor_NYY.BackColor.R, (int)Angle_NYY.Value, (int)Distance_NYY.Value, (int)Choke_NYY.Value, (int)Size_NYY.Value, (int)Noise_NYY.Value, curve);
                     }
                     if (CHK_MB.Checked)
                     {
                         IM_GetCurveTable(CmbContour_MB.SelectedIndex, curve);
-                        IM_Stroke(ImageData, ImageData, Mask, PicSrc.Image.Width, PicSrc.Image.Height, PicSrc.Image.Width * 4, this.CmbBlendMode_MB.SelectedIndex, (int)Opaicty_MB.Value, PicColor_MB.BackColor.B, PicColor_MB.BackColor.G, PicColor_MB.BackColor.R, (int)Size_MB.Value, (int)CmbPos_MB.SelectedIndex, this.TB_Soft_MB.Value, Rad_Edge_MB.Checked ? 0 : 1, TB_Noise_MB.Value, curve);
+                        IM_Stroke(ImageData, ImageData, Mask, PicSrc.Image.Width, PicSrc.Image.Height, PicSrc.Image.Width * 4, this.CmbBlendMode_MB.SelectedIndex, (int)Opacity_MB.Value, PicColor_MB.BackColor.B, PicColor_MB.BackColor.G, PicColor_MB.BackColor.R, (int)Size_MB.Value, (int)CmbPos_MB.SelectedIndex, this.TB_Soft_MB.Value, Rad_Edge_MB.Checked ? 0 : 1, TB_Noise_MB.Value, curve);
                     }
                     if (Chk_XMFD.Checked)
                     {
-                        IM_BevelAndEmboss(ImageData, ImageData, Mask, PicSrc.Image.Width, PicSrc.Image.Height, PicSrc.Image.Width * 4, (int)Size_XMFD.Value, (int)SoftenSize_XMFD.Value, (float)Angle_XMFD.Value, (float)Height_XMFD.Value, (int)Depth_XMFD.Value, CmbBlendMode_XMFD_H.SelectedIndex, (int)Opacity_XMFD_H.Value, PicHighlight_XMFD.BackColor.B, PicHighlight_XMFD.BackColor.G, PicHighlight_XMFD.BackColor.R, CmbBlendMode_XMFD_S.SelectedIndex, (int)Opacity_XMFD_S.Value, PicShadow_XFMD.BackColor.B, PicShadow_XFMD.BackColor.G, PicShadow_XFMD.BackColor.R);
+                        IM_BevelAndEmboss(ImageData, ImageData, Mask, PicSrc.Image.Width, PicSrc.Image.Height, PicSrc.Image.Width * 4, (int)Size_XMFD.Value, (int)SoftenSize_XMFD.Value, (float)Angle_XMFD.Value, (float)Height_XMFD.Value, (int)Depth_XMFD.Value, CmbBlendMode_XMFD_H.SelectedIndex, (int)Opacity_XMFD_H.Value, PicHighlight_XMFD.BackColor.B, PicHighlight_XMFD.BackColor.G, PicHighlight_XMFD.BackColor.R, CmbBlendMode_XMFD_S.SelectedIndex, (int)Opacity_XMFD_S.Value, PicShadow_XMFD.BackColor.B, PicShadow_XMFD.BackColor.G, PicShadow_XMFD.BackColor.R);
                     }
                     System.Runtime.InteropServices.Marshal.FreeHGlobal((System.IntPtr)curve);
                     System.Runtime.InteropServices.Marshal.FreeHGlobal((System.IntPtr)Mask);
@@ -117,15 +117,15 @@ namespace LayerStyle
 
         }
 
-        private void TB_Opaciyt_MB_Scroll(object sender, EventArgs e)
+        private void TB_Opacity_MB_Scroll(object sender, EventArgs e)
         {
-            Opaicty_MB.Value = TB_Opaciyt_MB.Value;
+            Opacity_MB.Value = TB_Opacity_MB.Value;
             UpdateImage();
         }
 
-        private void Opaicty_MB_ValueChanged(object sender, EventArgs e)
+        private void Opacity_MB_ValueChanged(object sender, EventArgs e)
         {
-            TB_Opaciyt_MB.Value = (int)Opaicty_MB.Value;
+            TB_Opacity_MB.Value = (int)Opacity_MB.Value;
             UpdateImage();
         }
 
@@ -241,15 +241,15 @@ namespace LayerStyle
             UpdateImage();
         }
 
-        private void TB_Opaciyt_NYY_Scroll(object sender, EventArgs e)
+        private void TB_Opacity_NYY_Scroll(object sender, EventArgs e)
         {
-            Opaicty_NYY.Value = TB_Opaciyt_NYY.Value;
+            Opacity_NYY.Value = TB_Opacity_NYY.Value;
             UpdateImage();
         }
 
-        private void Opaicty_NYY_ValueChanged(object sender, EventArgs e)
+        private void Opacity_NYY_ValueChanged(object sender, EventArgs e)
         {
-            TB_Opaciyt_NYY.Value = (int)Opaicty_NYY.Value;
+            TB_Opacity_NYY.Value = (int)Opacity_NYY.Value;
             UpdateImage();
         }
 
@@ -413,7 +413,7 @@ namespace LayerStyle
             UpdateImage();
         }
 
-        private void TB_Opacity_TZ_Scroll(object sender, EventArgs e)
+        private void TB_Opacity_TA_Scroll(object sender, EventArgs e)
         {
             Opacity_TA.Value = TB_Opacity_TA.Value;
             UpdateImage();
@@ -436,7 +436,7 @@ namespace LayerStyle
             UpdateImage();
         }
 
-        private void _Zoom_TA_ValueChanged(object sender, EventArgs e)
+        private void Zoom_TA_ValueChanged(object sender, EventArgs e)
         {
             TB_Zoom_TA.Value = (int)Zoom_TA.Value;
             UpdateImage();
@@ -584,12 +584,12 @@ namespace LayerStyle
             }
         }
 
-        private void PicShadow_XFMD_Click(object sender, EventArgs e)
+        private void PicShadow_XMFD_Click(object sender, EventArgs e)
         {
             ColorDialog CD = new ColorDialog();
             if (CD.ShowDialog() == DialogResult.OK)
             {
-                PicShadow_XFMD.BackColor = CD.Color;
+                PicShadow_XMFD.BackColor = CD.Color;
                 UpdateImage();
             }
         }
@@ -621,14 +621,14 @@ namespace LayerStyle
 
         private void Size_XMFD_ValueChanged(object sender, EventArgs e)
         {
-            TB_Size_XFMD.Value = (int)Size_XMFD.Value;
+            TB_Size_XMFD.Value = (int)Size_XMFD.Value;
             UpdateImage();
 
         }
 
-        private void TB_Size_XFMD_Scroll(object sender, EventArgs e)
+        private void TB_Size_XMFD_Scroll(object sender, EventArgs e)
         {
-            Size_XMFD.Value = TB_Size_XFMD.Value;
+            Size_XMFD.Value = TB_Size_XMFD.Value;
             UpdateImage();
         }
 

@@ -29,7 +29,7 @@ namespace LayerStyle
     [DllImport("LayerStyle.dll", CharSet=CharSet.Unicode, CallingConvention=CallingConvention.StdCall, ExactSpelling=true)]
     private unsafe static extern int IM_FillWithColor(byte* Src, byte* Dest, byte* Alpha, int Width, int Height, int Stride, int BlendOp, int Opacity, int Color_B, int Color_G, int Color_R);
     [DllImport("LayerStyle.dll", CharSet=CharSet.Unicode, CallingConvention=CallingConvention.StdCall, ExactSpelling=true)]
-    private unsafe static extern int IM_BevelAndEmboss(byte* Src, byte* Dest, byte* Alpha, int Width, int Height, int Stride, int BevelHeight, int SoftenSize, float LightAngle, float LightElevation, int Depth, int BM_HighLight, int Opacity_HighLight, int HightLightB, int HightLightG, int HightLightR, int BM_Shadow, int Opacity_Shadow, int ShadowB, int ShadowG, int ShadowR);
+    private unsafe static extern int IM_BevelAndEmboss(byte* Src, byte* Dest, byte* Alpha, int Width, int Height, int Stride, int BevelHeight, int SoftenSize, float LightAngle, float LightElevation, int Depth, int BM_HighLight, int Opacity_HighLight, int HighLightB, int HighLightG, int HighLightR, int BM_Shadow, int Opacity_Shadow, int ShadowB, int ShadowG, int ShadowR);
     private PictureBox PicSrc;
     private unsafe byte* Clone = null;
     private unsafe byte* ImageData = null;
@@ -50,14 +50,14 @@ namespace LayerStyle
     private CheckBox ChkPreview;
     private GroupBox GP_MB_JG;
     private Label label3;
-    private TrackBar TB_Opaciyt_MB;
+    private TrackBar TB_Opacity_MB;
     private Label label2;
     private TrackBar TB_Size_MB;
     private ComboBox CmbPos_MB;
     private Label label15;
     private NumericUpDown Size_MB;
     private Label label16;
-    private NumericUpDown Opaicty_MB;
+    private NumericUpDown Opacity_MB;
     private Label label19;
     private ComboBox CmbBlendMode_MB;
     private Label label20;
@@ -84,9 +84,9 @@ namespace LayerStyle
     private NumericUpDown Angle_NYY;
     private TrackBar TB_Angle_NYY;
     private Label label17;
-    private TrackBar TB_Opaciyt_NYY;
+    private TrackBar TB_Opacity_NYY;
     private Label label6;
-    private NumericUpDown Opaicty_NYY;
+    private NumericUpDown Opacity_NYY;
     private Label label5;
     private PictureBox PicColor_NYY;
     private ComboBox CmbBlendMode_NYY;
@@ -179,7 +179,7 @@ namespace LayerStyle
     private ComboBox CmbGradientStyle_JB;
     private Label label56;
     private GroupBox GP_XMFD;
-    private PictureBox PicShadow_XFMD;
+    private PictureBox PicShadow_XMFD;
     private Label label64;
     private PictureBox PicHighlight_XMFD;
     private Label label63;
@@ -192,7 +192,7 @@ namespace LayerStyle
     private TrackBar TB_Angle_XMFD;
     private Label label62;
     private Label label58;
-    private TrackBar TB_Size_XFMD;
+    private TrackBar TB_Size_XMFD;
     private NumericUpDown Size_XMFD;
     private Label label60;
     private Label label65;

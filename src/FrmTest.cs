@@ -19,7 +19,7 @@ namespace LayerStyle
 
         [DllImport("LayerStyle.dll", ExactSpelling = true, CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, EntryPoint = "IM_Emboss")]
         unsafe extern static int IM_Emboss(byte* Src1, byte* Dest, int Width, int Height, int Stride, int Distance, float LightAngle, float LightElevation,
-            int BM_HighLight, int Opcity_HighLight, int HightLightB, int HightLightG, int HighLightR,
+            int BM_HighLight, int Opacity_HighLight, int HighLightB, int HighLightG, int HighLightR,
             int BM_Shadow, int Opacity_Shadow, int ShadowB, int ShadowG, int ShadowR);
 
 

@@ -556,7 +556,7 @@ int IM_Stroke(unsigned char *Src, unsigned char *Dest, unsigned char *Alpha, int
    take the highlight, slopes facing away the shadow, flat parts stay as they are. */
 int IM_BevelAndEmboss(unsigned char *Src, unsigned char *Dest, unsigned char *Alpha, int Width, int Height, int Stride,
                       int BevelHeight, int SoftenSize, float LightAngle, float LightElevation, int Depth,
-                      int BM_HighLight, int Opacity_HighLight, int HightLightB, int HightLightG, int HightLightR,
+                      int BM_HighLight, int Opacity_HighLight, int HighLightB, int HighLightG, int HighLightR,
                       int BM_Shadow, int Opacity_Shadow, int ShadowB, int ShadowG, int ShadowR)
 {
     int X, Y, I;
@@ -566,7 +566,7 @@ int IM_BevelAndEmboss(unsigned char *Src, unsigned char *Dest, unsigned char *Al
     if ((Field = Distance(Alpha, Width, Height, 1)) == NULL) return -2;
     for (I = 0; I < Width * Height; I++) Field[I] = fminf(Field[I], BevelHeight) * Depth / 100;
     if (Separable(Field, Width, Height, SoftenSize, 0, BoxLine)) { free(Field); return -2; }
-    ToColour(HighLight, HightLightB, HightLightG, HightLightR);
+    ToColour(HighLight, HighLightB, HighLightG, HighLightR);
     ToColour(Dark, ShadowB, ShadowG, ShadowR);
     for (Y = 0; Y < Height; Y++)
         for (X = 0; X < Width; X++)

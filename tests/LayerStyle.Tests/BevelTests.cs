@@ -21,13 +21,13 @@ public class BevelTests
             Assert.True(Sum(Pictures.PixelAt(shown, 20, 29)) < layer && Sum(Pictures.PixelAt(shown, 35, 20)) < layer);
             Assert.Equal(Pictures.PixelAt(Pictures.Layer, 24, 20), Pictures.PixelAt(shown, 24, 20));
             Assert.Equal(Pictures.PixelAt(Pictures.Layer, 20, 5), Pictures.PixelAt(shown, 20, 5));
-            DialogTests.SlidersInStep(form, dialog, ("TB_Size_XFMD", "Size_XMFD", 3, 7), ("TB_SoftenSize_XMFD", "SoftenSize_XMFD", 2, 0),
+            DialogTests.SlidersInStep(form, dialog, ("TB_Size_XMFD", "Size_XMFD", 3, 7), ("TB_SoftenSize_XMFD", "SoftenSize_XMFD", 2, 0),
                 ("TB_Angle_XMFD", "Angle_XMFD", -60, 120), ("TB_Height_XMFD", "Height_XMFD", 60, 20), ("TB_Depth_XMFD", "Depth_XMFD", 300, 50),
                 ("TB_Opacity_XMFD_H", "Opacity_XMFD_H", 100, 40), ("TB_Opacity_XMFD_S", "Opacity_XMFD_S", 100, 40));
             DialogTests.ChoicesChange(form, dialog, "CmbBlendMode_XMFD_H", 3);
             DialogTests.ChoicesChange(form, dialog, "CmbBlendMode_XMFD_S", 8);
             DialogTests.PickColour(form, dialog, "PicHighlight_XMFD", Color.FromArgb(255, 255, 0));
-            DialogTests.PickColour(form, dialog, "PicShadow_XFMD", Color.FromArgb(0, 0, 128));
+            DialogTests.PickColour(form, dialog, "PicShadow_XMFD", Color.FromArgb(0, 0, 128));
             Ui.Click(dialog, "CmdCancel");
         });
     }

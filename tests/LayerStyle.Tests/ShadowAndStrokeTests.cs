@@ -42,7 +42,7 @@ public class ShadowAndStrokeTests
             Assert.NotEqual(Pictures.PixelAt(Pictures.Layer, 13, 11), Pictures.PixelAt(shown, 13, 11));
             Assert.Equal(Pictures.PixelAt(Pictures.Layer, 34, 28), Pictures.PixelAt(shown, 34, 28));
             Assert.Equal(Pictures.PixelAt(Pictures.Layer, 10, 8), Pictures.PixelAt(shown, 10, 8));
-            DialogTests.SlidersInStep(form, dialog, ("TB_Size_NYY", "Size_NYY", 6, 3), ("TB_Opaciyt_NYY", "Opaicty_NYY", 50, 100),
+            DialogTests.SlidersInStep(form, dialog, ("TB_Size_NYY", "Size_NYY", 6, 3), ("TB_Opacity_NYY", "Opacity_NYY", 50, 100),
                 ("TB_Distance_NYY", "Distance_NYY", 8, 3), ("TB_Choke_NYY", "Choke_NYY", 100, 0), ("TB_Noise_NYY", "Noise_NYY", 60, 30),
                 ("TB_Angle_NYY", "Angle_NYY", -60, 30));
             DialogTests.ChoicesChange(form, dialog, "CmbContour_NYY", 1, 7);
@@ -94,7 +94,7 @@ public class ShadowAndStrokeTests
 
             DialogTests.ChoicesChange(form, dialog, "CmbPos_MB", 2);
             Assert.False(Get<RadioButton>(dialog, "Rad_Center_MB").Enabled);
-            DialogTests.SlidersInStep(form, dialog, ("TB_Size_MB", "Size_MB", 5, 3), ("TB_Opaciyt_MB", "Opaicty_MB", 50, 100),
+            DialogTests.SlidersInStep(form, dialog, ("TB_Size_MB", "Size_MB", 5, 3), ("TB_Opacity_MB", "Opacity_MB", 50, 100),
                 ("TB_Soft_MB", "Soft_MB", 3, 1), ("TB_Noise_MB", "Noise_MB", 50, 10));
             DialogTests.ChoicesChange(form, dialog, "CmbContour_MB", 1);
             DialogTests.ChoicesChange(form, dialog, "CmbBlendMode_MB", 3);
