@@ -67,7 +67,7 @@ namespace LayerStyle
                     if (CHK_MB.Checked)
                     {
                         IM_GetCurveTable(CmbContour_MB.SelectedIndex, curve);
-                        IM_Stroke(ImageData, ImageData, Mask, PicSrc.Image.Width, PicSrc.Image.Height, PicSrc.Image.Width * 4, this.CmbBlendMode_MB.SelectedIndex, (int)Opacity_MB.Value, PicColor_MB.BackColor.B, PicColor_MB.BackColor.G, PicColor_MB.BackColor.R, (int)Size_MB.Value, (int)CmbPos_MB.SelectedIndex, this.TB_Soft_MB.Value, Rad_Edge_MB.Checked ? 0 : 1, TB_Noise_MB.Value, curve);
+                        IM_Stroke(ImageData, ImageData, Mask, PicSrc.Image.Width, PicSrc.Image.Height, PicSrc.Image.Width * 4, this.CmbBlendMode_MB.SelectedIndex, (int)Opacity_MB.Value, PicColor_MB.BackColor.B, PicColor_MB.BackColor.G, PicColor_MB.BackColor.R, (int)Size_MB.Value, CmbPos_MB.SelectedIndex, this.TB_Soft_MB.Value, Rad_Edge_MB.Checked ? 0 : 1, TB_Noise_MB.Value, curve);
                     }
                     if (Chk_XMFD.Checked)
                     {
@@ -466,8 +466,8 @@ namespace LayerStyle
                             System.Drawing.Color[] Palette = pattern.Palette.Entries;
                             for (int i = 0; i < pattern.Height; i++)
                             {
-                                byte* Src = (byte*)(((System.IntPtr)oldData.Scan0).ToPointer()) + i * oldData.Stride;
-                                byte* Dst = (byte*)(((System.IntPtr)NewData.Scan0).ToPointer()) + i * NewData.Stride;
+                                byte* Src = (byte*)oldData.Scan0.ToPointer() + i * oldData.Stride;
+                                byte* Dst = (byte*)NewData.Scan0.ToPointer() + i * NewData.Stride;
                                 for (int j = 0; j < pattern.Width; j++)
                                 {
                                     *Dst++ = Palette[Src[j]].B;
@@ -482,8 +482,8 @@ namespace LayerStyle
                             System.Drawing.Imaging.BitmapData oldData = pattern.LockBits(new System.Drawing.Rectangle(0, 0, pattern.Width, pattern.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                             for (int i = 0; i < pattern.Height; i++)
                             {
-                                byte* Src = (byte*)(((System.IntPtr)oldData.Scan0).ToPointer()) + i * oldData.Stride;
-                                byte* Dst = (byte*)(((System.IntPtr)NewData.Scan0).ToPointer()) + i * NewData.Stride;
+                                byte* Src = (byte*)oldData.Scan0.ToPointer() + i * oldData.Stride;
+                                byte* Dst = (byte*)NewData.Scan0.ToPointer() + i * NewData.Stride;
                                 for (int j = 0; j < pattern.Width; j++)
                                 {
 

@@ -246,10 +246,10 @@ namespace LayerStyle
       // The size is Width * Height * 4, so ImageData must point at 32 bits per pixel with no row
       // padding. For example, a 200 x 100 image needs 80,000 bytes. If the buffer is smaller or
       // has a wider stride, the copy reads past its end.
-      this.Clone = (byte*)((void*)Marshal.AllocHGlobal(this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4));
+      this.Clone = (byte*)Marshal.AllocHGlobal(this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4);
       // The snapshot has to be taken before any effect is drawn. After that, ImageData is edited
       // in place, and the original pixels exist only in Clone.
-      LayerStyle.FrmLayerStyle.CopyMemory((void*)this.Clone, (void*)ImageData, this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4);
+      CopyMemory(this.Clone, ImageData, this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4);
       // Busy starts as true so that control events raised while the form is being built and loaded
       // do not trigger rendering. It is cleared only at the end of the Load handler.
       this.Busy = true;
@@ -259,7 +259,7 @@ namespace LayerStyle
     /// This parameterless form only builds the controls. It allocates no Clone and sets no PicSrc
     /// or ImageData, so the cancel and restore paths are not usable on an instance made this way.
     /// </summary>
-    public unsafe FrmLayerStyle()
+    public FrmLayerStyle()
     {
       this.InitializeComponent();
     }
@@ -270,7 +270,7 @@ namespace LayerStyle
       // FormClosing, which under Mono runs first (the button's DialogResult closes the form before
       // Click is raised): it has then restored the pixels and freed Clone, and nothing is left to do.
       if ((IntPtr)this.Clone == IntPtr.Zero) return;
-      LayerStyle.FrmLayerStyle.CopyMemory((void*)this.ImageData, (void*)this.Clone, this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4);
+      CopyMemory(this.ImageData, this.Clone, this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4);
       this.PicSrc.Refresh();
     }
     private void FrmLayerStyle_Load(object sender, EventArgs e)
@@ -316,15 +316,15 @@ namespace LayerStyle
         // close button, Escape and Cancel. The copy has to come before FreeHGlobal below, because
         // after that Clone is no longer valid memory.
         this.PicSrc.Image.SelectActiveFrame(System.Drawing.Imaging.FrameDimension.Page, 0);
-        LayerStyle.FrmLayerStyle.CopyMemory((void*)this.ImageData, (void*)this.Clone, this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4);
+        CopyMemory(this.ImageData, this.Clone, this.PicSrc.Image.Height * this.PicSrc.Image.Width * 4);
         this.PicSrc.Refresh();
       }
       // Clone is null when the parameterless constructor was used, and once it is freed here (which
       // CmdCancel_Click checks). In that case there is nothing to free. PicSrc and ImageData are also unset on that path, so the restore above
       // would fail if it ran.
-      if ((IntPtr)this.Clone != (IntPtr)0)
+      if ((IntPtr)this.Clone != IntPtr.Zero)
       {
-        Marshal.FreeHGlobal((IntPtr)((void*)this.Clone));
+        Marshal.FreeHGlobal((IntPtr)this.Clone);
         this.Clone = null;
       }
     }

@@ -132,11 +132,10 @@ namespace LayerStyle
         /// This checkerboard tile lives as long as the form and is disposed in FrmTest_FormClosed.
         /// </summary>
         Bitmap buffer = new Bitmap(16, 16);
-        bool Locked = false;
 
         unsafe byte* ImageData = null;
 
-        public unsafe FrmTest()
+        public FrmTest()
         {
             InitializeComponent();
         }
@@ -273,14 +272,11 @@ namespace LayerStyle
             dialog.Dispose();
         }
 
-        private unsafe void FrmTest_Load(object sender, EventArgs e)
+        private void FrmTest_Load(object sender, EventArgs e)
         {
             //绘制缓存
-            Color ColorLight = Color.FromArgb(255, 223, 223, 223);
-            Color ColorWhite = Color.White;
-
             Graphics g = Graphics.FromImage(buffer);
-            SolidBrush BrushLight = new SolidBrush(ColorLight), BrushWhite = new SolidBrush(ColorWhite);
+            SolidBrush BrushLight = new SolidBrush(Color.FromArgb(255, 223, 223, 223)), BrushWhite = new SolidBrush(Color.White);
             // This draws a 16x16 tile of four 8x8 squares. Tiled as the background, it forms the
             // checkerboard that shows through transparent pixels.
             g.FillRectangle(BrushLight, 0, 0, 8, 8);
